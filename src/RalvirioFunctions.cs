@@ -92,6 +92,7 @@ namespace CaldeRia
                             
                 if (!string.IsNullOrEmpty(RichQuery))
                 {
+                    mySQL = RichQuery;
                     return true;
                 }
                 else
@@ -331,10 +332,10 @@ namespace CaldeRia
                             {
                                 if (RecordCounter > 0 && !isSQL)
                                 {
-                                    string SaveFile = FileExcel.Substring(0, FileExcel.Length - 3) + "xls";
+                                    string SaveFile = FileExcel.Substring(0, FileExcel.Length - 3) + "xlsx";
                                     while (System.IO.File.Exists(SaveFile))
                                     {
-                                        SaveFile = SaveFile.Substring(0, SaveFile.Length - 4) + "1.xls";
+                                        SaveFile = SaveFile.Substring(0, SaveFile.Length - 5) + "1.xlsx";
                                     }
 
 
@@ -863,7 +864,7 @@ namespace CaldeRia
                                             if (AllLogsText.Length > 120)
                                                 Beta = AllLogsText.Substring(firstCodeat + 10, 100);
                                             else
-                                                Beta = AllLogsText.Substring(firstCodeat + 10, Beta.Length - 11);
+                                                Beta = AllLogsText.Substring(firstCodeat + 10);
 
                                             int Gama = Beta.IndexOf("#");
                                             myTBN = Beta.Substring(Gama, 23);
@@ -874,6 +875,7 @@ namespace CaldeRia
                                             if (Freez == myCode)
                                             {
                                                 AllLogsText = AllLogsText.Remove(0, firstCodeat);
+                                                firstCodeat = 0;
                                                 AllLogsText = AllLogsText.Remove(firstCodeat, 22);
                                                 try
                                                 {
@@ -918,7 +920,7 @@ namespace CaldeRia
                                             if (AllLogsText.Length > 120)
                                                 Beta = AllLogsText.Substring(firstCodeat + 10, 100);
                                             else
-                                                Beta = AllLogsText.Substring(firstCodeat + 10, Beta.Length - 11);
+                                                Beta = AllLogsText.Substring(firstCodeat + 10);
 
                                             int Gama = Beta.IndexOf("#");
                                             myTBN = Beta.Substring(Gama, 23);
@@ -929,6 +931,7 @@ namespace CaldeRia
                                             if (Freez == myCode)
                                             {
                                                 AllLogsText = AllLogsText.Remove(0, firstCodeat);
+                                                firstCodeat = 0;
                                                 AllLogsText = AllLogsText.Remove(firstCodeat, 22);
                                                 try
                                                 {
@@ -1106,10 +1109,10 @@ namespace CaldeRia
 
             if (!isSQL)
             {
-                string SaveFile = FileExcel.Substring(0, FileExcel.Length - 3) + "xls";
+                string SaveFile = FileExcel.Substring(0, FileExcel.Length - 3) + "xlsx";
                 while (System.IO.File.Exists(SaveFile))
                 {
-                    SaveFile = SaveFile.Substring(0, SaveFile.Length - 4) + "1.xls";
+                    SaveFile = SaveFile.Substring(0, SaveFile.Length - 5) + "1.xlsx";
                 }
 
 
