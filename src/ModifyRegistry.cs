@@ -27,11 +27,17 @@ namespace CaldeRia
             try
             {
                 string[] myParts = date.Split('/');
+                if (myParts.Length != 3)
+                {
+                    date = null;
+                    return;
+                }
+
                 int myYear = int.Parse(myParts[0]);
                 int myMonth = int.Parse(myParts[1]);
                 int myDay = int.Parse(myParts[2]);
 
-                if (myParts.Length != 3 || myMonth < 1 || myMonth > 12 || myDay < 1 || myDay > 31)
+                if (myMonth < 1 || myMonth > 12 || myDay < 1 || myDay > 31)
                     date = null;
                 else
                     date = myYear.ToString("0000") + "/" + myMonth.ToString("00") + "/" + myDay.ToString("00");
