@@ -232,6 +232,8 @@ namespace CaldeRia
                     isExtraWireless = isExtra;
                     DeviceTime = isExtra;
                     isNewDb = isExtra;
+                    isSilo = isExtra;
+                    isNormalWireless = isExtra;
 
                     if (isNewDbB && AllLogsText.IndexOf("*") >= 0)
                         isNewDb = true;
@@ -1042,7 +1044,10 @@ namespace CaldeRia
 
                                     } 
                                 }
-                                catch { }
+                                catch
+                                {
+                                    RecordCounter--;
+                                }
                             }
 
                         }

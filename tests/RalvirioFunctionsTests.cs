@@ -106,6 +106,13 @@ namespace CaldeRia.Tests
                 new[] { "A01", "1405/09/19", "10:40:00", "+23.65", "+46.7" },
                 new[] { "A01", "1405/09/19", "10:50:00", "+23.75", "+47.2" },
             }, Rows(Path.Combine(folder, "wireless.xlsx")).Skip(1));
+
+            //a silo record before the pairs leaves them as they are
+            Assert.StartsWith("Saved 2 Records in ", functions.ConvertAll("A01", "*SIL001+23.4556.7" + wireless.Substring(0, 92), 0, 0, false, false, true, true, Path.Combine(folder, "silo.log"), false));
+            Assert.Equal(Rows(Path.Combine(folder, "wireless.xlsx")).Take(3), Rows(Path.Combine(folder, "silo.xlsx")));
+
+            //without merge, records after a normal wireless record keep their own length
+            Assert.StartsWith("Saved 2 Records in ", functions.ConvertAll("A01", "#A011261210102000+23.45#A01261210103000+23.55#A01261210104000+23.65", 0, 0, false, false, true, false, Path.Combine(folder, "normal.log"), false));
         }
 
         [Fact]
@@ -134,6 +141,8 @@ namespace CaldeRia.Tests
                     server.Kill();
                 }
             }
+            //with the server gone, the record is not counted as saved
+            Assert.Equal("Saved 0Records in SQL Database ", functions.ConvertAll("L01", Sysanix.Substring(0, 38), 0, 0, false, false, false, false, Path.Combine(folder, "sysanix.log"), true));
 
             var reader = new ProcessStartInfo("python3", "-c \"import sqlite3, sys; [print('|'.join(row)) for row in sqlite3.connect(sys.argv[1]).execute('select * from tbllogs')]\" \"" + database + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process dump = Process.Start(reader))
