@@ -82,12 +82,12 @@ namespace CaldeRia
                     TimeSpan MaxTime = new TimeSpan(23, 59, 0);
 
                     if (NowTime <= MinTime)
-                        RichQuery = RichQuery.Replace("[time]", "time < '" + myTime.ToString() + "' ");
+                        RichQuery = RichQuery.Replace("[time]", "time < '" + myTime + "' ");
                     else if (NowTime >= MaxTime)
-                        RichQuery = RichQuery.Replace("[time]", "time >= '" + myTime.ToString() + "' ");
+                        RichQuery = RichQuery.Replace("[time]", "time >= '" + myTime + "' ");
 
                     else                  
-                        RichQuery = RichQuery.Replace("[time]", "time <'" + CurrentTime + "' and time >='" + myTime.ToString() + "' ");
+                        RichQuery = RichQuery.Replace("[time]", "time <'" + CurrentTime + "' and time >='" + myTime + "' ");
                 }
                             
                 if (!string.IsNullOrEmpty(RichQuery))
@@ -458,15 +458,15 @@ namespace CaldeRia
                         isExtraWireless = false;
                         try
                         {
-                            myCode = dataSilo[1].ToString().Substring(0, 6);
-                            myTemp = tempSilo[1].ToString().Substring(0, 4);
+                            myCode = dataSilo[1].Substring(0, 6);
+                            myTemp = tempSilo[1].Substring(0, 4);
                             try
                             {
-                                myDamp = analyzeSilo[1].ToString().Substring(0, 4);
+                                myDamp = analyzeSilo[1].Substring(0, 4);
                             }
                             catch
                             {
-                                myDamp = analyzeSilo[1].ToString().Substring(0, 2);
+                                myDamp = analyzeSilo[1].Substring(0, 2);
                             }
 
 
@@ -527,8 +527,8 @@ namespace CaldeRia
                         string[] cbData = myTBN.Split('#');
 
 
-                        if (cbData[1].ToString().Length == 22
-                            && cbData[1].ToString().Substring(21, 1) != "$")
+                        if (cbData[1].Length == 22
+                            && cbData[1].Substring(21, 1) != "$")
                         {
                             isNormalWireless = true;
                             int myInde = 16;
@@ -538,70 +538,70 @@ namespace CaldeRia
 
                             if (!TimeMode)
                             {
-                                myDate = "20" + cbData[1].ToString().Substring(4, 2) + "/" + cbData[1].ToString().Substring(6, 2) + "/" + cbData[1].ToString().Substring(8, 2);
-                                myTime = cbData[1].ToString().Substring(10, 2) + ":" + cbData[1].ToString().Substring(12, 2) + ":" + cbData[1].ToString().Substring(14, 2);
+                                myDate = "20" + cbData[1].Substring(4, 2) + "/" + cbData[1].Substring(6, 2) + "/" + cbData[1].Substring(8, 2);
+                                myTime = cbData[1].Substring(10, 2) + ":" + cbData[1].Substring(12, 2) + ":" + cbData[1].Substring(14, 2);
                             }
                             
-                            if (cbData[1].ToString().Substring(1, 2) == "00" && Code_Characters == 0)
+                            if (cbData[1].Substring(1, 2) == "00" && Code_Characters == 0)
                             {
-                                myCode = cbData[1].ToString().Substring(0, 4);
+                                myCode = cbData[1].Substring(0, 4);
                                 try
                                 {
-                                    myTemp = cbData[1].ToString().Substring(17, 6);
+                                    myTemp = cbData[1].Substring(17, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].ToString().Substring(17, 5);
+                                    myTemp = cbData[1].Substring(17, 5);
                                 }
 
-                                CodeNum = cbData[1].ToString().Substring(4, 1);
+                                CodeNum = cbData[1].Substring(4, 1);
                             }
                             else if (Code_Characters > 0)
                             {
-                                myCode = cbData[1].ToString().Substring(0, Code_Characters);
+                                myCode = cbData[1].Substring(0, Code_Characters);
                                 try
                                 {
-                                    myTemp = cbData[1].ToString().Substring(myInde, 6);
+                                    myTemp = cbData[1].Substring(myInde, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].ToString().Substring(myInde, 5);
+                                    myTemp = cbData[1].Substring(myInde, 5);
                                 }
-                                CodeNum = cbData[1].ToString().Substring(Code_Characters, 1);
+                                CodeNum = cbData[1].Substring(Code_Characters, 1);
                             }
                             else
                             {
-                                myCode = cbData[1].ToString().Substring(0, 3);
+                                myCode = cbData[1].Substring(0, 3);
                                 try
                                 {
-                                    myTemp = cbData[1].ToString().Substring(16, 6);
+                                    myTemp = cbData[1].Substring(16, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].ToString().Substring(16, 5);
+                                    myTemp = cbData[1].Substring(16, 5);
                                 }
-                                CodeNum = cbData[1].ToString().Substring(3, 1);
+                                CodeNum = cbData[1].Substring(3, 1);
                             }
                                 
                             myDamp = "";
                         } 
-                        else if (cbData[1].ToString().Length >= 20) 
+                        else if (cbData[1].Length >= 20) 
                         {
                             if (!TimeMode)
                             {
-                                myDate = "20" + cbData[1].ToString().Substring(3, 2) + "/" + cbData[1].ToString().Substring(5, 2) + "/" + cbData[1].ToString().Substring(7, 2);
-                                myTime = cbData[1].ToString().Substring(9, 2) + ":" + cbData[1].ToString().Substring(11, 2) + ":" + cbData[1].ToString().Substring(13, 2);
+                                myDate = "20" + cbData[1].Substring(3, 2) + "/" + cbData[1].Substring(5, 2) + "/" + cbData[1].Substring(7, 2);
+                                myTime = cbData[1].Substring(9, 2) + ":" + cbData[1].Substring(11, 2) + ":" + cbData[1].Substring(13, 2);
                             }
                             
-                            myCode = cbData[1].ToString().Substring(0, 3);
+                            myCode = cbData[1].Substring(0, 3);
                             
                             try
                             {
-                                myTemp = cbData[1].ToString().Substring(15, 6);
+                                myTemp = cbData[1].Substring(15, 6);
                             }
                             catch
                             {
-                                myTemp = cbData[1].ToString().Substring(15, 5);
+                                myTemp = cbData[1].Substring(15, 5);
                             }
 
 
@@ -653,11 +653,11 @@ namespace CaldeRia
                             }
                             else
                             {
-                                myDate = dataComplex[1].ToString().Substring(0, 10);
+                                myDate = dataComplex[1].Substring(0, 10);
                                 if (isMonoGreen)
-                                    myTime = dataLools[2].ToString().Substring(0, 5);
+                                    myTime = dataLools[2].Substring(0, 5);
                                 else
-                                    myTime = dataLools[1].ToString().Substring(0, 5);
+                                    myTime = dataLools[1].Substring(0, 5);
                             }
 
 
@@ -683,18 +683,18 @@ namespace CaldeRia
                                 dataSysanix = myTBN.Split('|');
                                 myDate = dataSysanix[0].Substring(7, 10);
                                 myDate = myDate.Replace(".", "/");
-                                myTime = dataSysanix[1].ToString();
-                                myTemp = dataSysanix[2].ToString();
-                                myDamp = dataSysanix[3].ToString();
+                                myTime = dataSysanix[1];
+                                myTemp = dataSysanix[2];
+                                myDamp = dataSysanix[3];
                             }
                             else
                                 if (!isExtraWireless && !isNewDb && !isSysanix)
                                 {
-                                    myDate = dataComplex[1].ToString().Substring(0, 10);
+                                    myDate = dataComplex[1].Substring(0, 10);
                                     if (isMonoGreen)
-                                        myTime = dataLools[2].ToString().Substring(0, 5);
+                                        myTime = dataLools[2].Substring(0, 5);
                                     else
-                                        myTime = dataLools[1].ToString().Substring(0, 5);
+                                        myTime = dataLools[1].Substring(0, 5);
                                 }
                     }
 
@@ -702,13 +702,13 @@ namespace CaldeRia
                     {
                         try
                         {
-                            myDamp = dataBracket[1].ToString().Substring(0, 6);
+                            myDamp = dataBracket[1].Substring(0, 6);
                         }
                         catch
                         {
                             try
                             {
-                                myDamp = dataBracket[1].ToString().Substring(0, 3);
+                                myDamp = dataBracket[1].Substring(0, 3);
                             }
                             catch
                             {
@@ -720,21 +720,21 @@ namespace CaldeRia
                     if (isMonoRed)
                     {
                         //p2-m4500&h2-m35&4a050c000000d80b101a00050101260b$01010600008a9fd7
-                        myCode = dataSysanix[1].ToString().Substring(1, 6);
-                        myTemp = dataHash[2].ToString().Substring(0, 5);
-                        myDamp = dataBracket[1].ToString().Substring(0, 5);
+                        myCode = dataSysanix[1].Substring(1, 6);
+                        myTemp = dataHash[2].Substring(0, 5);
+                        myDamp = dataBracket[1].Substring(0, 5);
 
-                        Temp_CorrectionValue = MonoDual[1].ToString().Substring(0, 5);
+                        Temp_CorrectionValue = MonoDual[1].Substring(0, 5);
 
                         try
                         {
-                            Temp_CorrectionSign = MonoRed[1].ToString().Substring(0, 5);
+                            Temp_CorrectionSign = MonoRed[1].Substring(0, 5);
                         }
                         catch
                         {
                             try
                             {
-                                Temp_CorrectionSign = MonoRed[1].ToString().Substring(0, 3);
+                                Temp_CorrectionSign = MonoRed[1].Substring(0, 3);
                             }
                             catch
                             {
@@ -745,27 +745,27 @@ namespace CaldeRia
                     }
                     else if (isMonoGreen)
                     {
-                        myCode = dataSysanix[1].ToString().Substring(1, 6);
-                        myTemp = dataHash[1].ToString().Substring(0, 5);
-                        myDamp = dataBracket[1].ToString().Substring(0, 5);
+                        myCode = dataSysanix[1].Substring(1, 6);
+                        myTemp = dataHash[1].Substring(0, 5);
+                        myDamp = dataBracket[1].Substring(0, 5);
 
-                        Temp_CorrectionValue = MonoDual[1].ToString().Substring(0, 18);
+                        Temp_CorrectionValue = MonoDual[1].Substring(0, 18);
 
                         try
                         {
-                            Temp_CorrectionSign = MonoRed[1].ToString().Substring(0, 3);
+                            Temp_CorrectionSign = MonoRed[1].Substring(0, 3);
                         }
                         catch
                         {
                             try
                             {
-                                Temp_CorrectionSign = MonoRed[1].ToString().Substring(0, 2);
+                                Temp_CorrectionSign = MonoRed[1].Substring(0, 2);
                             }
                             catch
                             {
                                 try
                                 {
-                                    Temp_CorrectionSign = MonoRed[1].ToString().Substring(0, 1);
+                                    Temp_CorrectionSign = MonoRed[1].Substring(0, 1);
                                 }
                                 catch
                                 {
@@ -964,9 +964,8 @@ namespace CaldeRia
                                 }
                             }
                         }
-                        catch (Exception ex)
+                        catch
                         {
-                            string sb = ex.Message;
                             if (AllLogsText.Length > 100)
                                 myReceived = myCode + ": Saving Data Error at " + DateTime.Now.ToString("HH:mm:ss");
                         }
