@@ -341,7 +341,7 @@ namespace CaldeRia
                                     }
 
 
-                                    WriteToCsvFile(dataTable, SaveFile);
+                                    WriteToExcelFile(dataTable, SaveFile);
 
                                     return "Saved " + RecordCounter.ToString() + " Records in " + SaveFile;
   
@@ -1120,7 +1120,7 @@ namespace CaldeRia
                 }
 
 
-                WriteToCsvFile(dataTable, SaveFile);
+                WriteToExcelFile(dataTable, SaveFile);
 
                 return "Saved " + RecordCounter.ToString() + " Records in " + SaveFile;
             }
@@ -1128,7 +1128,7 @@ namespace CaldeRia
                 return "Saved " + RecordCounter.ToString() + "Records in SQL Database ";
         }       
 
-        private void WriteToCsvFile(DataTable dataTable, string filePath)
+        private void WriteToExcelFile(DataTable dataTable, string filePath)
         {
             using (var wb = new XLWorkbook())
             {
