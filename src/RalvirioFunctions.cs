@@ -791,7 +791,7 @@ namespace CaldeRia
                     string Data = "";
 
                     bool hasBeenSaved = false;
-                    PersianCalendar MyDate = new PersianCalendar();
+                    PersianCalendar MyCalendar = new PersianCalendar();
 
                     string myShamsiDate = "";
 
@@ -804,9 +804,9 @@ namespace CaldeRia
                             try
                             {
                                 myShamsiDate =
-                                        MyDate.GetYear(Convert.ToDateTime(myDate)).ToString() + "/" +
-                                        MyDate.GetMonth(Convert.ToDateTime(myDate)).ToString("00") + "/" +
-                                        MyDate.GetDayOfMonth(Convert.ToDateTime(myDate)).ToString("00");
+                                        MyCalendar.GetYear(Convert.ToDateTime(myDate)).ToString() + "/" +
+                                        MyCalendar.GetMonth(Convert.ToDateTime(myDate)).ToString("00") + "/" +
+                                        MyCalendar.GetDayOfMonth(Convert.ToDateTime(myDate)).ToString("00");
                             }
                             catch { }
 
