@@ -862,19 +862,19 @@ namespace CaldeRia
 
                                         if (myTBN.Substring(myInde, 1) == "+" || myTBN.Substring(myInde, 1) == "-")
                                         {
-                                            string Beta = "";
+                                            string NextText = "";
                                             if (AllLogsText.Length > 120)
-                                                Beta = AllLogsText.Substring(firstCodeat + 10, 100);
+                                                NextText = AllLogsText.Substring(firstCodeat + 10, 100);
                                             else
-                                                Beta = AllLogsText.Substring(firstCodeat + 10);
+                                                NextText = AllLogsText.Substring(firstCodeat + 10);
 
-                                            int Gama = Beta.IndexOf("#");
-                                            myTBN = Beta.Substring(Gama, 23);
-                                            string Freez = myTBN.Substring(1, Code_Characters);
+                                            int NextCodeAt = NextText.IndexOf("#");
+                                            myTBN = NextText.Substring(NextCodeAt, 23);
+                                            string NextCode = myTBN.Substring(1, Code_Characters);
                                             if (Code_Characters == 0)
-                                                Freez = myTBN.Substring(1, 3);
+                                                NextCode = myTBN.Substring(1, 3);
 
-                                            if (Freez == myCode)
+                                            if (NextCode == myCode)
                                             {
                                                 AllLogsText = AllLogsText.Remove(0, firstCodeat);
                                                 firstCodeat = 0;
@@ -918,19 +918,19 @@ namespace CaldeRia
 
                                         if (myTBN.Substring(myInde, 1) == "+" || myTBN.Substring(myInde, 1) == "-")
                                         {
-                                            string Beta = "";
+                                            string NextText = "";
                                             if (AllLogsText.Length > 120)
-                                                Beta = AllLogsText.Substring(firstCodeat + 10, 100);
+                                                NextText = AllLogsText.Substring(firstCodeat + 10, 100);
                                             else
-                                                Beta = AllLogsText.Substring(firstCodeat + 10);
+                                                NextText = AllLogsText.Substring(firstCodeat + 10);
 
-                                            int Gama = Beta.IndexOf("#");
-                                            myTBN = Beta.Substring(Gama, 23);
-                                            string Freez = myTBN.Substring(1, Code_Characters);
+                                            int NextCodeAt = NextText.IndexOf("#");
+                                            myTBN = NextText.Substring(NextCodeAt, 23);
+                                            string NextCode = myTBN.Substring(1, Code_Characters);
                                             if (Code_Characters == 0)
-                                                Freez = myTBN.Substring(1, 3);
+                                                NextCode = myTBN.Substring(1, 3);
 
-                                            if (Freez == myCode)
+                                            if (NextCode == myCode)
                                             {
                                                 AllLogsText = AllLogsText.Remove(0, firstCodeat);
                                                 firstCodeat = 0;
