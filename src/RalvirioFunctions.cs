@@ -381,45 +381,45 @@ namespace CaldeRia
 
                     if (myTBN.Contains("AVE"))
                     {
-                        int myVee = myTBN.IndexOf("AVE");
-                        AllLogsText = AllLogsText.Remove(firstCodeat, myVee);
+                        int myMarkAt = myTBN.IndexOf("AVE");
+                        AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myVee);
+                        myTBN = myTBN.Remove(0, myMarkAt);
                         myTBN = myTBN.Remove(0, 8);
 
-                        myVee = AllLogsText.IndexOf("AVE");
-                        AllLogsText = AllLogsText.Remove(myVee, 8);
+                        myMarkAt = AllLogsText.IndexOf("AVE");
+                        AllLogsText = AllLogsText.Remove(myMarkAt, 8);
                         hasDeleted = true;
 
                     }
 
                     if (myTBN.Contains("MAX"))
                     {
-                        int myVee = myTBN.IndexOf("MAX");
-                        AllLogsText = AllLogsText.Remove(firstCodeat, myVee);
+                        int myMarkAt = myTBN.IndexOf("MAX");
+                        AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myVee);
+                        myTBN = myTBN.Remove(0, myMarkAt);
                         myTBN = myTBN.Remove(0, 8);
 
-                        myVee = AllLogsText.IndexOf("MAX");
-                        AllLogsText = AllLogsText.Remove(myVee, 8);
+                        myMarkAt = AllLogsText.IndexOf("MAX");
+                        AllLogsText = AllLogsText.Remove(myMarkAt, 8);
                         hasDeleted = true;
 
                     }
 
                     if (myTBN.Contains("MIN"))
                     {
-                        int myVee = myTBN.IndexOf("MIN");
-                        AllLogsText = AllLogsText.Remove(firstCodeat, myVee);
+                        int myMarkAt = myTBN.IndexOf("MIN");
+                        AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myVee);
+                        myTBN = myTBN.Remove(0, myMarkAt);
                         myTBN = myTBN.Remove(0, 8);
 
-                        myVee = AllLogsText.IndexOf("MIN");
-                        AllLogsText = AllLogsText.Remove(myVee, 8);
+                        myMarkAt = AllLogsText.IndexOf("MIN");
+                        AllLogsText = AllLogsText.Remove(myMarkAt, 8);
                         hasDeleted = true;
 
                     }
@@ -518,8 +518,8 @@ namespace CaldeRia
                         {
                             isNewDb = false;
 
-                            int MyFinal = AllLogsText.IndexOf("#");
-                            if (MyFinal > firstCodeat)
+                            int MyHashAt = AllLogsText.IndexOf("#");
+                            if (MyHashAt > firstCodeat)
                                 AllLogsText = AllLogsText.Remove(firstCodeat, 19);
                             firstCodeat = AllLogsText.IndexOf("#");
                             myTBN = AllLogsText.Substring(firstCodeat, 23);
