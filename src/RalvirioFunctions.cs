@@ -444,10 +444,10 @@ namespace CaldeRia
                     //CS Checker
 
                     string[] dataSysanix = myTBN.Split('&');
-                    string[] dataComplex = myTBN.Split('$');
-                    string[] dataLools = myTBN.Split('!');
-                    string[] dataHash = myTBN.Split('@');
-                    string[] dataBracket = myTBN.Split('#');
+                    string[] dataDate = myTBN.Split('$');
+                    string[] dataTime = myTBN.Split('!');
+                    string[] dataTemp = myTBN.Split('@');
+                    string[] dataDamp = myTBN.Split('#');
 
                     bool wrongCode = false;
                     if (isNewDb && !isExtra)
@@ -524,11 +524,11 @@ namespace CaldeRia
                             firstCodeat = AllLogsText.IndexOf("#");
                             myTBN = AllLogsText.Substring(firstCodeat, 23);
                         }
-                        string[] cbData = myTBN.Split('#');
+                        string[] dataWireless = myTBN.Split('#');
 
 
-                        if (cbData[1].Length == 22
-                            && cbData[1].Substring(21, 1) != "$")
+                        if (dataWireless[1].Length == 22
+                            && dataWireless[1].Substring(21, 1) != "$")
                         {
                             isNormalWireless = true;
                             int myInde = 16;
@@ -538,70 +538,70 @@ namespace CaldeRia
 
                             if (!TimeMode)
                             {
-                                myDate = "20" + cbData[1].Substring(4, 2) + "/" + cbData[1].Substring(6, 2) + "/" + cbData[1].Substring(8, 2);
-                                myTime = cbData[1].Substring(10, 2) + ":" + cbData[1].Substring(12, 2) + ":" + cbData[1].Substring(14, 2);
+                                myDate = "20" + dataWireless[1].Substring(4, 2) + "/" + dataWireless[1].Substring(6, 2) + "/" + dataWireless[1].Substring(8, 2);
+                                myTime = dataWireless[1].Substring(10, 2) + ":" + dataWireless[1].Substring(12, 2) + ":" + dataWireless[1].Substring(14, 2);
                             }
                             
-                            if (cbData[1].Substring(1, 2) == "00" && Code_Characters == 0)
+                            if (dataWireless[1].Substring(1, 2) == "00" && Code_Characters == 0)
                             {
-                                myCode = cbData[1].Substring(0, 4);
+                                myCode = dataWireless[1].Substring(0, 4);
                                 try
                                 {
-                                    myTemp = cbData[1].Substring(17, 6);
+                                    myTemp = dataWireless[1].Substring(17, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].Substring(17, 5);
+                                    myTemp = dataWireless[1].Substring(17, 5);
                                 }
 
-                                CodeNum = cbData[1].Substring(4, 1);
+                                CodeNum = dataWireless[1].Substring(4, 1);
                             }
                             else if (Code_Characters > 0)
                             {
-                                myCode = cbData[1].Substring(0, Code_Characters);
+                                myCode = dataWireless[1].Substring(0, Code_Characters);
                                 try
                                 {
-                                    myTemp = cbData[1].Substring(myInde, 6);
+                                    myTemp = dataWireless[1].Substring(myInde, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].Substring(myInde, 5);
+                                    myTemp = dataWireless[1].Substring(myInde, 5);
                                 }
-                                CodeNum = cbData[1].Substring(Code_Characters, 1);
+                                CodeNum = dataWireless[1].Substring(Code_Characters, 1);
                             }
                             else
                             {
-                                myCode = cbData[1].Substring(0, 3);
+                                myCode = dataWireless[1].Substring(0, 3);
                                 try
                                 {
-                                    myTemp = cbData[1].Substring(16, 6);
+                                    myTemp = dataWireless[1].Substring(16, 6);
                                 }
                                 catch
                                 {
-                                    myTemp = cbData[1].Substring(16, 5);
+                                    myTemp = dataWireless[1].Substring(16, 5);
                                 }
-                                CodeNum = cbData[1].Substring(3, 1);
+                                CodeNum = dataWireless[1].Substring(3, 1);
                             }
                                 
                             myDamp = "";
                         } 
-                        else if (cbData[1].Length >= 20) 
+                        else if (dataWireless[1].Length >= 20) 
                         {
                             if (!TimeMode)
                             {
-                                myDate = "20" + cbData[1].Substring(3, 2) + "/" + cbData[1].Substring(5, 2) + "/" + cbData[1].Substring(7, 2);
-                                myTime = cbData[1].Substring(9, 2) + ":" + cbData[1].Substring(11, 2) + ":" + cbData[1].Substring(13, 2);
+                                myDate = "20" + dataWireless[1].Substring(3, 2) + "/" + dataWireless[1].Substring(5, 2) + "/" + dataWireless[1].Substring(7, 2);
+                                myTime = dataWireless[1].Substring(9, 2) + ":" + dataWireless[1].Substring(11, 2) + ":" + dataWireless[1].Substring(13, 2);
                             }
                             
-                            myCode = cbData[1].Substring(0, 3);
+                            myCode = dataWireless[1].Substring(0, 3);
                             
                             try
                             {
-                                myTemp = cbData[1].Substring(15, 6);
+                                myTemp = dataWireless[1].Substring(15, 6);
                             }
                             catch
                             {
-                                myTemp = cbData[1].Substring(15, 5);
+                                myTemp = dataWireless[1].Substring(15, 5);
                             }
 
 
@@ -653,11 +653,11 @@ namespace CaldeRia
                             }
                             else
                             {
-                                myDate = dataComplex[1].Substring(0, 10);
+                                myDate = dataDate[1].Substring(0, 10);
                                 if (isMonoGreen)
-                                    myTime = dataLools[2].Substring(0, 5);
+                                    myTime = dataTime[2].Substring(0, 5);
                                 else
-                                    myTime = dataLools[1].Substring(0, 5);
+                                    myTime = dataTime[1].Substring(0, 5);
                             }
 
 
@@ -690,11 +690,11 @@ namespace CaldeRia
                             else
                                 if (!isExtraWireless && !isNewDb && !isSysanix)
                                 {
-                                    myDate = dataComplex[1].Substring(0, 10);
+                                    myDate = dataDate[1].Substring(0, 10);
                                     if (isMonoGreen)
-                                        myTime = dataLools[2].Substring(0, 5);
+                                        myTime = dataTime[2].Substring(0, 5);
                                     else
-                                        myTime = dataLools[1].Substring(0, 5);
+                                        myTime = dataTime[1].Substring(0, 5);
                                 }
                     }
 
@@ -702,13 +702,13 @@ namespace CaldeRia
                     {
                         try
                         {
-                            myDamp = dataBracket[1].Substring(0, 6);
+                            myDamp = dataDamp[1].Substring(0, 6);
                         }
                         catch
                         {
                             try
                             {
-                                myDamp = dataBracket[1].Substring(0, 3);
+                                myDamp = dataDamp[1].Substring(0, 3);
                             }
                             catch
                             {
@@ -721,8 +721,8 @@ namespace CaldeRia
                     {
                         //p2-m4500&h2-m35&4a050c000000d80b101a00050101260b$01010600008a9fd7
                         myCode = dataSysanix[1].Substring(1, 6);
-                        myTemp = dataHash[2].Substring(0, 5);
-                        myDamp = dataBracket[1].Substring(0, 5);
+                        myTemp = dataTemp[2].Substring(0, 5);
+                        myDamp = dataDamp[1].Substring(0, 5);
 
                         Temp_CorrectionValue = MonoDual[1].Substring(0, 5);
 
@@ -746,8 +746,8 @@ namespace CaldeRia
                     else if (isMonoGreen)
                     {
                         myCode = dataSysanix[1].Substring(1, 6);
-                        myTemp = dataHash[1].Substring(0, 5);
-                        myDamp = dataBracket[1].Substring(0, 5);
+                        myTemp = dataTemp[1].Substring(0, 5);
+                        myDamp = dataDamp[1].Substring(0, 5);
 
                         Temp_CorrectionValue = MonoDual[1].Substring(0, 18);
 
