@@ -198,7 +198,7 @@ namespace CaldeRia
             }
             catch { }
 
-            string myTBN = "";
+            string myRecord = "";
             DataTable dataTable = new DataTable();
             dataTable.Columns.Add("DataLogger");
             dataTable.Columns.Add("Date");
@@ -245,7 +245,7 @@ namespace CaldeRia
                     if (AllLogsText.IndexOf("#") + 20 < AllLogsText.IndexOf("*"))
                         isExtra = true;
 
-                    myTBN = "";
+                    myRecord = "";
                     int firstCodeat = AllLogsText.IndexOf("@");
                     if (isNewDb && !isExtra)
                         firstCodeat = AllLogsText.IndexOf("*");
@@ -267,26 +267,26 @@ namespace CaldeRia
                         if (AllLogsText.Substring(firstCodeat + 1, 1) == "!")
                         {
                             isMonoGreen = true;
-                            myTBN = AllLogsText.Substring(firstCodeat, 62);
+                            myRecord = AllLogsText.Substring(firstCodeat, 62);
                         }
                         else if (AllLogsText.Substring(firstCodeat + 1, 1) == "@")
                         {
                             isMonoRed = true;
-                            myTBN = AllLogsText.Substring(firstCodeat, 52);
+                            myRecord = AllLogsText.Substring(firstCodeat, 52);
                         }
                         else if (AllLogsText.Substring(firstCodeat + 1, 1) == "&")
                         {
                             isMonoDual = true;
-                            myTBN = AllLogsText.Substring(firstCodeat, 42);
+                            myRecord = AllLogsText.Substring(firstCodeat, 42);
                         }
                         else if (isNewDb && !isExtra)
-                            myTBN = AllLogsText.Substring(firstCodeat, 19);
+                            myRecord = AllLogsText.Substring(firstCodeat, 19);
                         else if (isExtraWireless)
-                            myTBN = AllLogsText.Substring(firstCodeat, 23);
+                            myRecord = AllLogsText.Substring(firstCodeat, 23);
                         else if (isSysanix)
-                            myTBN = AllLogsText.Substring(firstCodeat, 38);
+                            myRecord = AllLogsText.Substring(firstCodeat, 38);
                         else
-                            myTBN = AllLogsText.Substring(firstCodeat, 40);
+                            myRecord = AllLogsText.Substring(firstCodeat, 40);
 
                     }
                     catch
@@ -301,24 +301,24 @@ namespace CaldeRia
                             if (AllLogsText.Substring(firstCodeat + 1, 1) == "!")
                             {
                                 isMonoGreen = true;
-                                myTBN = AllLogsText.Substring(firstCodeat, 58);
+                                myRecord = AllLogsText.Substring(firstCodeat, 58);
                             }
                             else if (AllLogsText.Substring(firstCodeat + 1, 1) == "@")
                             {
                                 isMonoRed = true;
-                                myTBN = AllLogsText.Substring(firstCodeat, 48);
+                                myRecord = AllLogsText.Substring(firstCodeat, 48);
                             }
                             else if (AllLogsText.Substring(firstCodeat + 1, 1) == "&")
                             {
                                 isMonoDual = true;
-                                myTBN = AllLogsText.Substring(firstCodeat, 37);
+                                myRecord = AllLogsText.Substring(firstCodeat, 37);
                             }
                             else if (isNewDb)
-                                myTBN = AllLogsText.Substring(firstCodeat, 16);
+                                myRecord = AllLogsText.Substring(firstCodeat, 16);
                             else if (isExtraWireless)
-                                myTBN = AllLogsText.Substring(firstCodeat, 23);
+                                myRecord = AllLogsText.Substring(firstCodeat, 23);
                             else
-                                myTBN = AllLogsText.Substring(firstCodeat, 38);
+                                myRecord = AllLogsText.Substring(firstCodeat, 38);
 
 
                         }
@@ -361,7 +361,7 @@ namespace CaldeRia
                                 AllLogsText = "&" + AllLogsText;
 
                             firstCodeat = AllLogsText.IndexOf("&");
-                            myTBN = AllLogsText.Substring(firstCodeat, 39);
+                            myRecord = AllLogsText.Substring(firstCodeat, 39);
 
                             if (isNewDbB)
                             {
@@ -369,7 +369,7 @@ namespace CaldeRia
                                     AllLogsText = "*" + AllLogsText;
 
                                 firstCodeat = AllLogsText.IndexOf("*");
-                                myTBN = AllLogsText.Substring(firstCodeat, 18);
+                                myRecord = AllLogsText.Substring(firstCodeat, 18);
                                 isNewDb = true;
                             }
                             
@@ -379,14 +379,14 @@ namespace CaldeRia
 
                     bool hasDeleted = false;
 
-                    if (myTBN.Contains("AVE"))
+                    if (myRecord.Contains("AVE"))
                     {
-                        int myMarkAt = myTBN.IndexOf("AVE");
+                        int myMarkAt = myRecord.IndexOf("AVE");
                         AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myMarkAt);
-                        myTBN = myTBN.Remove(0, 8);
+                        myRecord = myRecord.Remove(0, myMarkAt);
+                        myRecord = myRecord.Remove(0, 8);
 
                         myMarkAt = AllLogsText.IndexOf("AVE");
                         AllLogsText = AllLogsText.Remove(myMarkAt, 8);
@@ -394,14 +394,14 @@ namespace CaldeRia
 
                     }
 
-                    if (myTBN.Contains("MAX"))
+                    if (myRecord.Contains("MAX"))
                     {
-                        int myMarkAt = myTBN.IndexOf("MAX");
+                        int myMarkAt = myRecord.IndexOf("MAX");
                         AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myMarkAt);
-                        myTBN = myTBN.Remove(0, 8);
+                        myRecord = myRecord.Remove(0, myMarkAt);
+                        myRecord = myRecord.Remove(0, 8);
 
                         myMarkAt = AllLogsText.IndexOf("MAX");
                         AllLogsText = AllLogsText.Remove(myMarkAt, 8);
@@ -409,14 +409,14 @@ namespace CaldeRia
 
                     }
 
-                    if (myTBN.Contains("MIN"))
+                    if (myRecord.Contains("MIN"))
                     {
-                        int myMarkAt = myTBN.IndexOf("MIN");
+                        int myMarkAt = myRecord.IndexOf("MIN");
                         AllLogsText = AllLogsText.Remove(firstCodeat, myMarkAt);
                         AllLogsText = AllLogsText.Remove(0, firstCodeat);
 
-                        myTBN = myTBN.Remove(0, myMarkAt);
-                        myTBN = myTBN.Remove(0, 8);
+                        myRecord = myRecord.Remove(0, myMarkAt);
+                        myRecord = myRecord.Remove(0, 8);
 
                         myMarkAt = AllLogsText.IndexOf("MIN");
                         AllLogsText = AllLogsText.Remove(myMarkAt, 8);
@@ -443,18 +443,18 @@ namespace CaldeRia
                     
                     //CS Checker
 
-                    string[] dataSysanix = myTBN.Split('&');
-                    string[] dataDate = myTBN.Split('$');
-                    string[] dataTime = myTBN.Split('!');
-                    string[] dataTemp = myTBN.Split('@');
-                    string[] dataDamp = myTBN.Split('#');
+                    string[] dataSysanix = myRecord.Split('&');
+                    string[] dataDate = myRecord.Split('$');
+                    string[] dataTime = myRecord.Split('!');
+                    string[] dataTemp = myRecord.Split('@');
+                    string[] dataDamp = myRecord.Split('#');
 
                     bool wrongCode = false;
                     if (isNewDb && !isExtra)
                     {
-                        string[] dataSilo = myTBN.Split('*');
-                        string[] tempSilo = myTBN.Split('&');
-                        string[] analyzeSilo = myTBN.Split('/');
+                        string[] dataSilo = myRecord.Split('*');
+                        string[] tempSilo = myRecord.Split('&');
+                        string[] analyzeSilo = myRecord.Split('/');
                         isExtraWireless = false;
                         try
                         {
@@ -476,9 +476,9 @@ namespace CaldeRia
                         {
                             try
                             {
-                                myCode = myTBN.Substring(1, 6);
-                                myTemp = myTBN.Substring(7, 6);
-                                myDamp = myTBN.Substring(13, 4);
+                                myCode = myRecord.Substring(1, 6);
+                                myTemp = myRecord.Substring(7, 6);
+                                myDamp = myRecord.Substring(13, 4);
                                 isSilo = true;
                             }
                             catch
@@ -522,9 +522,9 @@ namespace CaldeRia
                             if (MyHashAt > firstCodeat)
                                 AllLogsText = AllLogsText.Remove(firstCodeat, 19);
                             firstCodeat = AllLogsText.IndexOf("#");
-                            myTBN = AllLogsText.Substring(firstCodeat, 23);
+                            myRecord = AllLogsText.Substring(firstCodeat, 23);
                         }
-                        string[] dataWireless = myTBN.Split('#');
+                        string[] dataWireless = myRecord.Split('#');
 
 
                         if (dataWireless[1].Length == 22
@@ -616,12 +616,12 @@ namespace CaldeRia
                     {
                         try
                         {
-                            MonoDual = myTBN.Split('^');
-                            MonoRed = myTBN.Split('~');
+                            MonoDual = myRecord.Split('^');
+                            MonoRed = myRecord.Split('~');
                         }
                         catch
                         {
-                            MonoDual = myTBN.Split('^');
+                            MonoDual = myRecord.Split('^');
                         }
 
                     }
@@ -630,12 +630,12 @@ namespace CaldeRia
                     {
                         try
                         {
-                            MonoDual = myTBN.Split('^');
-                            MonoRed = myTBN.Split('*');
+                            MonoDual = myRecord.Split('^');
+                            MonoRed = myRecord.Split('*');
                         }
                         catch
                         {
-                            MonoDual = myTBN.Split('^');
+                            MonoDual = myRecord.Split('^');
                         }
 
                     }
@@ -680,7 +680,7 @@ namespace CaldeRia
                         else
                             if (isSysanix)
                             {
-                                dataSysanix = myTBN.Split('|');
+                                dataSysanix = myRecord.Split('|');
                                 myDate = dataSysanix[0].Substring(7, 10);
                                 myDate = myDate.Replace(".", "/");
                                 myTime = dataSysanix[1];
@@ -860,7 +860,7 @@ namespace CaldeRia
                                         if (Code_Characters > 0)
                                             myInde = 17 + (Code_Characters - 3);
 
-                                        if (myTBN.Substring(myInde, 1) == "+" || myTBN.Substring(myInde, 1) == "-")
+                                        if (myRecord.Substring(myInde, 1) == "+" || myRecord.Substring(myInde, 1) == "-")
                                         {
                                             string NextText = "";
                                             if (AllLogsText.Length > 120)
@@ -869,10 +869,10 @@ namespace CaldeRia
                                                 NextText = AllLogsText.Substring(firstCodeat + 10);
 
                                             int NextCodeAt = NextText.IndexOf("#");
-                                            myTBN = NextText.Substring(NextCodeAt, 23);
-                                            string NextCode = myTBN.Substring(1, Code_Characters);
+                                            myRecord = NextText.Substring(NextCodeAt, 23);
+                                            string NextCode = myRecord.Substring(1, Code_Characters);
                                             if (Code_Characters == 0)
-                                                NextCode = myTBN.Substring(1, 3);
+                                                NextCode = myRecord.Substring(1, 3);
 
                                             if (NextCode == myCode)
                                             {
@@ -881,11 +881,11 @@ namespace CaldeRia
                                                 AllLogsText = AllLogsText.Remove(firstCodeat, 22);
                                                 try
                                                 {
-                                                    myDamp = myTBN.Substring(myInde, 5);
+                                                    myDamp = myRecord.Substring(myInde, 5);
                                                 }
                                                 catch
                                                 {
-                                                    myDamp = myTBN.Substring(myInde, 2);
+                                                    myDamp = myRecord.Substring(myInde, 2);
                                                 }
                                             }
                                             else
@@ -916,7 +916,7 @@ namespace CaldeRia
                                         if (Code_Characters > 0)
                                             myInde = 17 + (Code_Characters - 3);
 
-                                        if (myTBN.Substring(myInde, 1) == "+" || myTBN.Substring(myInde, 1) == "-")
+                                        if (myRecord.Substring(myInde, 1) == "+" || myRecord.Substring(myInde, 1) == "-")
                                         {
                                             string NextText = "";
                                             if (AllLogsText.Length > 120)
@@ -925,10 +925,10 @@ namespace CaldeRia
                                                 NextText = AllLogsText.Substring(firstCodeat + 10);
 
                                             int NextCodeAt = NextText.IndexOf("#");
-                                            myTBN = NextText.Substring(NextCodeAt, 23);
-                                            string NextCode = myTBN.Substring(1, Code_Characters);
+                                            myRecord = NextText.Substring(NextCodeAt, 23);
+                                            string NextCode = myRecord.Substring(1, Code_Characters);
                                             if (Code_Characters == 0)
-                                                NextCode = myTBN.Substring(1, 3);
+                                                NextCode = myRecord.Substring(1, 3);
 
                                             if (NextCode == myCode)
                                             {
@@ -937,11 +937,11 @@ namespace CaldeRia
                                                 AllLogsText = AllLogsText.Remove(firstCodeat, 22);
                                                 try
                                                 {
-                                                    myDamp = myTBN.Substring(myInde, 5);
+                                                    myDamp = myRecord.Substring(myInde, 5);
                                                 }
                                                 catch
                                                 {
-                                                    myDamp = myTBN.Substring(myInde, 2);
+                                                    myDamp = myRecord.Substring(myInde, 2);
                                                 }
                                             }
                                             else
