@@ -438,8 +438,8 @@ namespace CaldeRia
                     CodeNum = "";
 
                     
-                    string[] MonoDual = new string[1];
-                    string[] MonoRed = new string[1];
+                    string[] dataCorrectionValue = new string[1];
+                    string[] dataCorrectionSign = new string[1];
                     
                     //CS Checker
 
@@ -616,12 +616,12 @@ namespace CaldeRia
                     {
                         try
                         {
-                            MonoDual = myRecord.Split('^');
-                            MonoRed = myRecord.Split('~');
+                            dataCorrectionValue = myRecord.Split('^');
+                            dataCorrectionSign = myRecord.Split('~');
                         }
                         catch
                         {
-                            MonoDual = myRecord.Split('^');
+                            dataCorrectionValue = myRecord.Split('^');
                         }
 
                     }
@@ -630,12 +630,12 @@ namespace CaldeRia
                     {
                         try
                         {
-                            MonoDual = myRecord.Split('^');
-                            MonoRed = myRecord.Split('*');
+                            dataCorrectionValue = myRecord.Split('^');
+                            dataCorrectionSign = myRecord.Split('*');
                         }
                         catch
                         {
-                            MonoDual = myRecord.Split('^');
+                            dataCorrectionValue = myRecord.Split('^');
                         }
 
                     }
@@ -724,17 +724,17 @@ namespace CaldeRia
                         myTemp = dataTemp[2].Substring(0, 5);
                         myDamp = dataDamp[1].Substring(0, 5);
 
-                        Temp_CorrectionValue = MonoDual[1].Substring(0, 5);
+                        Temp_CorrectionValue = dataCorrectionValue[1].Substring(0, 5);
 
                         try
                         {
-                            Temp_CorrectionSign = MonoRed[1].Substring(0, 5);
+                            Temp_CorrectionSign = dataCorrectionSign[1].Substring(0, 5);
                         }
                         catch
                         {
                             try
                             {
-                                Temp_CorrectionSign = MonoRed[1].Substring(0, 3);
+                                Temp_CorrectionSign = dataCorrectionSign[1].Substring(0, 3);
                             }
                             catch
                             {
@@ -749,23 +749,23 @@ namespace CaldeRia
                         myTemp = dataTemp[1].Substring(0, 5);
                         myDamp = dataDamp[1].Substring(0, 5);
 
-                        Temp_CorrectionValue = MonoDual[1].Substring(0, 18);
+                        Temp_CorrectionValue = dataCorrectionValue[1].Substring(0, 18);
 
                         try
                         {
-                            Temp_CorrectionSign = MonoRed[1].Substring(0, 3);
+                            Temp_CorrectionSign = dataCorrectionSign[1].Substring(0, 3);
                         }
                         catch
                         {
                             try
                             {
-                                Temp_CorrectionSign = MonoRed[1].Substring(0, 2);
+                                Temp_CorrectionSign = dataCorrectionSign[1].Substring(0, 2);
                             }
                             catch
                             {
                                 try
                                 {
-                                    Temp_CorrectionSign = MonoRed[1].Substring(0, 1);
+                                    Temp_CorrectionSign = dataCorrectionSign[1].Substring(0, 1);
                                 }
                                 catch
                                 {
