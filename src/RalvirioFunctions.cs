@@ -454,7 +454,7 @@ namespace CaldeRia
                     {
                         string[] dataSilo = myRecord.Split('*');
                         string[] tempSilo = myRecord.Split('&');
-                        string[] analyzeSilo = myRecord.Split('/');
+                        string[] dampSilo = myRecord.Split('/');
                         isExtraWireless = false;
                         try
                         {
@@ -462,11 +462,11 @@ namespace CaldeRia
                             myTemp = tempSilo[1].Substring(0, 4);
                             try
                             {
-                                myDamp = analyzeSilo[1].Substring(0, 4);
+                                myDamp = dampSilo[1].Substring(0, 4);
                             }
                             catch
                             {
-                                myDamp = analyzeSilo[1].Substring(0, 2);
+                                myDamp = dampSilo[1].Substring(0, 2);
                             }
 
 
